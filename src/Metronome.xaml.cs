@@ -233,7 +233,7 @@ namespace SubdivisionMetronome
             if (IsStoringSettingsEnabled == true)
             {
                 BtnAddSettings.Visibility = Visibility.Visible;
-                LbStoredSettings.Visibility = Visibility.Visible;
+                RefreshMetronomeSettingsList();
                 TbStoredMetronomeSettings.Visibility = Visibility.Visible;
             }
             else
@@ -356,7 +356,7 @@ namespace SubdivisionMetronome
             _currentBeat = 1;
             // This is the length of one beat in Stopwatch ticks, before it is split into helper
             // notes.
-            int metronomeTickDelay = CalculateQuarterNoteDelay(tempo);
+            long metronomeTickDelay = CalculateQuarterNoteDelay(tempo);
             var currentMetronomeTick = 0;
             // The helper index maps to notes per beat: 0 none gives 1, 1 eighths gives 2, 2
             // triplets gives 3, 3 sixteenths gives 4, and 4 quintuplets gives 5. This relies on
@@ -494,11 +494,11 @@ namespace SubdivisionMetronome
         /// <summary>
         /// Beat length in ticks is 60 seconds times ticks per second, divided by BPM. If
         /// Stopwatch.Frequency is 10,000,000, then 120 BPM gives 5,000,000 ticks. At the 20 BPM
-        /// minimum the result is 3 * Frequency, which must still fit in an int.
+        /// minimum the result is 3 * Frequency, which needs a long where Frequency is 1,000,000,000.
         /// </summary>
-        private int CalculateQuarterNoteDelay(int tempo)
+        private long CalculateQuarterNoteDelay(int tempo)
         {
-            return (int)(60 * Stopwatch.Frequency / tempo);
+            return 60 * Stopwatch.Frequency / tempo;
         }
 
         /// <summary>
@@ -514,7 +514,7 @@ namespace SubdivisionMetronome
         /// Integer division drops the remainder. For example, 5,000,000 / 3 gives 1,666,666, so a
         /// triplet bar runs slightly shorter than three beats.
         /// </summary>
-        private int CalculateMetronomeTickDelayIncludingHelperNotes(int metronomeTickDelay, int helper)
+        private long CalculateMetronomeTickDelayIncludingHelperNotes(long metronomeTickDelay, int helper)
         {
             switch (helper)
             {

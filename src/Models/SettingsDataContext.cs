@@ -1,4 +1,3 @@
-using Microsoft.Phone.Data.Linq;
 using System.Data.Linq;
 using System.Data.Linq.Mapping;
 

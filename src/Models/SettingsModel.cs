@@ -1,4 +1,3 @@
-using Microsoft.Phone.Info;
 using System.ComponentModel;
 using System.Data.Linq.Mapping;
 

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using SubdivisionMetronome.Extensions;
 using WasapiAudioComp;
 using Windows.Storage;
-using Windows.Storage.Streams;
 
 namespace SubdivisionMetronome.UserControls
 {
