@@ -215,7 +215,15 @@ namespace PhoneStubs
             else if (element is ButtonBase)
                 ((ButtonBase)element).RaiseClick();
             else
+            {
                 element.RaiseTap();
+                // A touch on an element inside a button presses the button too, as on the phone.
+                var button = element.Parent;
+                while (button != null && !(button is ButtonBase))
+                    button = button.Parent;
+                if (button != null && ((ButtonBase)button).IsEnabled)
+                    ((ButtonBase)button).RaiseClick();
+            }
         }
 
         // Holds item N of a list, then chooses HEADER in its context menu; the menu then closes.
@@ -273,6 +281,8 @@ namespace PhoneStubs
                 var items = page.ApplicationBar.MenuItems.OfType<ApplicationBarMenuItem>().Select(m => m.Text);
                 text.AppendLine("  app bar menu: " + string.Join(" | ", items));
             }
+            var service = PhoneApplicationService.Current;
+            text.AppendFormat("  idle detection: user {0}, application {1}", service.UserIdleDetectionMode, service.ApplicationIdleDetectionMode).AppendLine();
             return text.ToString();
         }
 

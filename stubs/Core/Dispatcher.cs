@@ -118,33 +118,41 @@ namespace System.Windows.Threading
         }
     }
 
-    // Ticks on the UI thread of the dispatcher it was made on.
+    // Ticks on the UI thread of the dispatcher it was made on; its clock is a thread of its own,
+    // so a busy thread pool delays no tick.
     public class DispatcherTimer
     {
         private readonly Dispatcher _dispatcher = Dispatcher.Current;
-        private Timer _timer;
+        private object _run;
         private int _tickPending;
 
         public TimeSpan Interval { get; set; }
 
         public bool IsEnabled
         {
-            get { return _timer != null; }
+            get { return _run != null; }
         }
 
         public event EventHandler Tick;
 
         public void Start()
         {
-            Stop();
-            _timer = new Timer(_ => Post(), null, Interval, Interval);
+            var run = _run = new object();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    Thread.Sleep(Interval);
+                    if (_run != run)
+                        return;
+                    Post();
+                }
+            }) { IsBackground = true }.Start();
         }
 
         public void Stop()
         {
-            if (_timer != null)
-                _timer.Dispose();
-            _timer = null;
+            _run = null;
         }
 
         private void Post()
@@ -154,7 +162,7 @@ namespace System.Windows.Threading
             _dispatcher.BeginInvoke(() =>
             {
                 _tickPending = 0;
-                if (_timer != null && Tick != null)
+                if (_run != null && Tick != null)
                     Tick(this, EventArgs.Empty);
             });
         }
