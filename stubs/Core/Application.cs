@@ -87,10 +87,5 @@ namespace System.Windows
         public double Value { get; private set; }
 
         public GridUnitType GridUnitType { get; private set; }
-
-        public override string ToString()
-        {
-            return GridUnitType == GridUnitType.Auto ? "Auto" : GridUnitType == GridUnitType.Star ? Value + "*" : Value.ToString();
-        }
     }
 }

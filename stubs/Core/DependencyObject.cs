@@ -28,42 +28,21 @@ namespace System.Windows
 
     public class DependencyObject
     {
-        private readonly Dictionary<DependencyProperty, object> _values = new Dictionary<DependencyProperty, object>();
-
         public Dispatcher Dispatcher
         {
             get { return Dispatcher.Current; }
         }
 
-        // A property the type has as a CLR property is set through it; others are kept here.
+        // Each dependency property stands for the CLR property of its name.
         public void SetValue(DependencyProperty dp, object value)
         {
-            var property = GetType().GetProperty(dp.Name);
-            if (property != null && property.CanWrite)
-            {
-                property.SetValue(this, value);
-            }
-            else
-            {
-                _values[dp] = value;
-            }
-        }
-
-        public object GetValue(DependencyProperty dp)
-        {
-            var property = GetType().GetProperty(dp.Name);
-            object value;
-            return property != null ? property.GetValue(this) : (_values.TryGetValue(dp, out value) ? value : null);
+            GetType().GetProperty(dp.Name).SetValue(this, value);
         }
 
         public void ClearValue(DependencyProperty dp)
         {
             var property = GetType().GetProperty(dp.Name);
-            if (property != null && property.CanWrite)
-            {
-                property.SetValue(this, property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null);
-            }
-            _values.Remove(dp);
+            property.SetValue(this, property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : null);
         }
     }
 

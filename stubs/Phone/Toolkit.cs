@@ -114,10 +114,5 @@ namespace Microsoft.Phone.Controls
             owner.AttachedContextMenu = value;
             owner.Adopt(value);
         }
-
-        public static ContextMenu GetContextMenu(DependencyObject element)
-        {
-            return ((FrameworkElement)element).AttachedContextMenu as ContextMenu;
-        }
     }
 }
