@@ -233,7 +233,6 @@ namespace SubdivisionMetronome
             if (IsStoringSettingsEnabled == true)
             {
                 BtnAddSettings.Visibility = Visibility.Visible;
-                RefreshMetronomeSettingsList();
                 TbStoredMetronomeSettings.Visibility = Visibility.Visible;
             }
             else

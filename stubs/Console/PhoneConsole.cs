@@ -157,7 +157,7 @@ namespace PhoneStubs
                     page.Rotate((PageOrientation)Enum.Parse(typeof(PageOrientation), args[0], true));
                     return;
                 case "menu":
-                    var text = line.Trim().Substring(4).Trim();
+                    var text = Rest(line, 1);
                     var menuItem = page.ApplicationBar == null ? null : page.ApplicationBar.MenuItems.OfType<ApplicationBarMenuItem>()
                         .FirstOrDefault(m => string.Equals(m.Text, text, StringComparison.OrdinalIgnoreCase));
                     if (menuItem == null)
@@ -188,7 +188,7 @@ namespace PhoneStubs
                     Tap(element, args);
                     break;
                 case "type":
-                    ((TextBox)element).Text = args.Length > 1 ? line.Trim().Substring(line.Trim().IndexOf(args[0]) + args[0].Length).Trim() : string.Empty;
+                    ((TextBox)element).Text = Rest(line, 2);
                     break;
                 case "pick":
                     ((ListPicker)element).SelectedIndex = int.Parse(args[1]);
@@ -204,6 +204,13 @@ namespace PhoneStubs
                     _output.WriteLine("unknown command: " + line);
                     break;
             }
+        }
+
+        // The line's text after its first count words.
+        private static string Rest(string line, int count)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, count + 1, StringSplitOptions.RemoveEmptyEntries);
+            return parts.Length > count ? parts[count] : string.Empty;
         }
 
         private void Tap(FrameworkElement element, string[] args)

@@ -16,23 +16,6 @@ namespace System.Windows.Controls
         Horizontal
     }
 
-    // Children added here get this element as their parent.
-    public class UIElementCollection : Collection<UIElement>
-    {
-        private readonly FrameworkElement _owner;
-
-        internal UIElementCollection(FrameworkElement owner)
-        {
-            _owner = owner;
-        }
-
-        protected override void InsertItem(int index, UIElement item)
-        {
-            base.InsertItem(index, item);
-            _owner.Adopt(item);
-        }
-    }
-
     public class Control : FrameworkElement
     {
         public Control()
@@ -66,7 +49,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { return _content is FrameworkElement ? new[] { (FrameworkElement)_content } : Enumerable.Empty<FrameworkElement>(); }
+            get { return Only(_content); }
         }
     }
 
@@ -106,10 +89,10 @@ namespace System.Windows.Controls
     {
         public Panel()
         {
-            Children = new UIElementCollection(this);
+            Children = new ElementCollection<UIElement>(this);
         }
 
-        public UIElementCollection Children { get; private set; }
+        public ElementCollection<UIElement> Children { get; private set; }
 
         internal override IEnumerable<FrameworkElement> LogicalChildren
         {
@@ -149,8 +132,6 @@ namespace System.Windows.Controls
     {
         private UIElement _child;
 
-        public Brush Background { get; set; }
-
         public UIElement Child
         {
             get { return _child; }
@@ -163,7 +144,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { return _child is FrameworkElement ? new[] { (FrameworkElement)_child } : Enumerable.Empty<FrameworkElement>(); }
+            get { return Only(_child); }
         }
     }
 
@@ -171,15 +152,6 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList RemovedItems { get; private set; }
-
-        public IList AddedItems { get; private set; }
     }
 
     // Makes one element from the ItemTemplate for each item, with the item as its DataContext.
@@ -217,13 +189,9 @@ namespace System.Windows.Controls
             {
                 if (value == _selectedIndex)
                     return;
-                var removed = SelectedItem;
                 _selectedIndex = value;
-                var added = SelectedItem;
                 if (SelectionChanged != null)
-                    SelectionChanged(this, new SelectionChangedEventArgs(
-                        removed == null ? new object[0] : new[] { removed },
-                        added == null ? new object[0] : new[] { added }));
+                    SelectionChanged(this, new SelectionChangedEventArgs());
             }
         }
 
@@ -296,7 +264,7 @@ namespace System.Windows.Controls.Primitives
 
         internal override IEnumerable<FrameworkElement> LogicalChildren
         {
-            get { return _child is FrameworkElement ? new[] { (FrameworkElement)_child } : Enumerable.Empty<FrameworkElement>(); }
+            get { return Only(_child); }
         }
     }
 

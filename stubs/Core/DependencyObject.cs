@@ -137,6 +137,12 @@ namespace System.Windows
             _bindings.Add(binding);
         }
 
+        internal static IEnumerable<FrameworkElement> Only(object child)
+        {
+            var element = child as FrameworkElement;
+            return element != null ? new[] { element } : Enumerable.Empty<FrameworkElement>();
+        }
+
         internal void Adopt(object child)
         {
             var element = child as FrameworkElement;
@@ -186,6 +192,23 @@ namespace System.Windows
             target.SetValue(this, target.PropertyType == typeof(string)
                 ? Convert.ToString(value, CultureInfo.CurrentCulture)
                 : Convert.ChangeType(value, target.PropertyType, CultureInfo.CurrentCulture));
+        }
+    }
+
+    // Children added here get the owner as their parent.
+    public class ElementCollection<T> : System.Collections.ObjectModel.Collection<T>
+    {
+        private readonly FrameworkElement _owner;
+
+        internal ElementCollection(FrameworkElement owner)
+        {
+            _owner = owner;
+        }
+
+        protected override void InsertItem(int index, T item)
+        {
+            base.InsertItem(index, item);
+            _owner.Adopt(item);
         }
     }
 

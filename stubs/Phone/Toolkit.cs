@@ -70,26 +70,10 @@ namespace Microsoft.Phone.Controls
     {
         public ContextMenu()
         {
-            Items = new MenuItemCollection(this);
+            Items = new ElementCollection<object>(this);
         }
 
-        public MenuItemCollection Items { get; private set; }
-    }
-
-    public class MenuItemCollection : Collection<object>
-    {
-        private readonly ContextMenu _owner;
-
-        internal MenuItemCollection(ContextMenu owner)
-        {
-            _owner = owner;
-        }
-
-        protected override void InsertItem(int index, object item)
-        {
-            base.InsertItem(index, item);
-            _owner.Adopt(item);
-        }
+        public ElementCollection<object> Items { get; private set; }
     }
 
     public class MenuItem : FrameworkElement

@@ -21,11 +21,6 @@ namespace WasapiAudioComp
         private long _position;
         private bool _rendering;
 
-        internal long Position
-        {
-            get { return _position; }
-        }
-
         public void StartAudioCapture()
         {
             if (_microphone == null)

@@ -18,12 +18,9 @@ namespace XamlGenerator
         // Where the default XAML namespace's types live, in lookup order; the first is the fallback.
         private static readonly string[] _presentationNamespaces =
         {
-            "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows", "System.Windows.Media",
-            "System.Windows.Shapes", "System.Windows.Media.Animation",
+            "System.Windows.Controls", "System.Windows.Controls.Primitives", "System.Windows", "System.Windows.Media"
         };
 
-        // Templates have their own namescope: names inside them are not fields.
-        private static readonly HashSet<string> _templates = new HashSet<string> { "DataTemplate", "ControlTemplate", "ItemsPanelTemplate" };
 
         private static readonly DiagnosticDescriptor _invalidXaml = new DiagnosticDescriptor(
             "XAML0001", "Invalid XAML", "Cannot parse '{0}': {1}", "XamlGenerator", DiagnosticSeverity.Error, true);
@@ -99,7 +96,8 @@ namespace XamlGenerator
                 {
                     fields.Add(new KeyValuePair<string, string>(xName.Trim(), Resolve(child.Name, compilation)));
                 }
-                if (isProperty || !_templates.Contains(child.Name.LocalName))
+                // A template has its own namescope: names inside it are not fields.
+                if (isProperty || child.Name.LocalName != "DataTemplate")
                 {
                     CollectNames(child, compilation, fields);
                 }
