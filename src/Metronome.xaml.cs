@@ -33,6 +33,7 @@ namespace SubdivisionMetronome
         private SettingsDataContext db;
         private byte _currentBeat;
         private long _lastTapTime;
+        private Thread _metronomeThread;
 
         #endregion
 
@@ -140,6 +141,7 @@ namespace SubdivisionMetronome
 
             SaveCurrentMetronomeSettings();
             DisposeSoundEffects();
+            db.Dispose();
             // This cast requires that the EnableAudioRecording setting already exists.
             if ((bool)IsolatedStorageSettings.ApplicationSettings["EnableAudioRecording"])
             {
@@ -332,6 +334,7 @@ namespace SubdivisionMetronome
             ImgPlay.Visibility = Visibility.Visible;
             ImgPause.Visibility = Visibility.Collapsed;
             _isPlaying = false;
+            _metronomeThread.Join();
             BtnPlus.IsEnabled = true;
             BtnMinus.IsEnabled = true;
             TbTempo.IsEnabled = true;
@@ -369,7 +372,7 @@ namespace SubdivisionMetronome
             metronomeTickDelay = CalculateMetronomeTickDelayIncludingHelperNotes(metronomeTickDelay, helper);
 
             // The metronome runs on its own thread and loops until _isPlaying turns false.
-            // StopMetronome is the only place that ends it, and no Join is done.
+            // StopMetronome is the only place that ends it, and it waits for the thread with Join.
             var thread = new Thread(() =>
                                     {
                                         Stopwatch sw = new Stopwatch();
@@ -432,6 +435,7 @@ namespace SubdivisionMetronome
                                     }
                                     );
             thread.Start();
+            _metronomeThread = thread;
         }
 
         private void LitNextBall(int beats)

@@ -86,6 +86,21 @@ namespace SubdivisionMetronome.Tests
         }
 
         [Fact]
+        public void AFailedSaveIsReportedAndTheAppGoesOn()
+        {
+            using (var phone = RecordingPhone(Counting(1)))
+            {
+                // A file holds the recordings folder's name, so the folder can't be made.
+                Directory.CreateDirectory(Path.Combine(phone.Storage, "Videos"));
+                File.WriteAllText(Path.Combine(phone.Storage, "Videos", "Subdivision Metronome"), "");
+                var printed = phone.Run("tap BtnRecord", "tap BtnRecord", "show");
+                Assert.Contains("Error while trying to store recorded audio.", printed);
+                Assert.Contains("BtnRecord [Button]" + Environment.NewLine, printed);
+                Assert.False(phone.IsClosed);
+            }
+        }
+
+        [Fact]
         public void TwoRecordingsWithinOneSecondGetDistinctNames()
         {
             using (var phone = RecordingPhone(Counting(1)))

@@ -137,6 +137,8 @@ namespace SubdivisionMetronome.UserControls
         {
             //Change button background color
             BtnRecord.Background = transparentColor;
+            //Read the bytes captured since the last tick
+            Dt_Tick(dt, EventArgs.Empty);
             //Reset recording flag
             isRecording = false;
             //Stop microphone recording
@@ -166,25 +168,25 @@ namespace SubdivisionMetronome.UserControls
             StorageFolder storageFolder = null;
             StorageFile storageFile = null;
             // These are assigned inside Task.Run; .Wait() makes the UI thread block until they are
-            // set. If the folder or file call fails, Wait throws an AggregateException here,
-            // outside the try.
+            // set. If the folder or file call fails, Wait throws an AggregateException, which the
+            // catch below reports.
             Stream storageStream = null;
 
-            //Handle file path
-            Task.Run(async () =>
-            {
-                //Get the path
-                storageFolder = await KnownFolders.VideosLibrary.CreateFolderAsync("Subdivision Metronome", CreationCollisionOption.OpenIfExists);
-                //Create the audio file
-                storageFile = await storageFolder.CreateFileAsync(fileName.ToString(), CreationCollisionOption.GenerateUniqueName);
-                //Obtain a file stream from the file
-                storageStream = await storageFile.OpenStreamForWriteAsync();
-            }).Wait();
-
-            // The header assumes 44.1 kHz, 16-bit stereo PCM. If the capture format differs,
-            // playback speed or channels will be wrong.
             try
             {
+                //Handle file path
+                Task.Run(async () =>
+                {
+                    //Get the path
+                    storageFolder = await KnownFolders.VideosLibrary.CreateFolderAsync("Subdivision Metronome", CreationCollisionOption.OpenIfExists);
+                    //Create the audio file
+                    storageFile = await storageFolder.CreateFileAsync(fileName.ToString(), CreationCollisionOption.GenerateUniqueName);
+                    //Obtain a file stream from the file
+                    storageStream = await storageFile.OpenStreamForWriteAsync();
+                }).Wait();
+
+                // The header assumes 44.1 kHz, 16-bit stereo PCM. If the capture format differs,
+                // playback speed or channels will be wrong.
                 //Create wav headers
                 const int SAMPLING_RATE = 44100; //44.1kHz
                 const int CHANNELS = 2; //Stereo
