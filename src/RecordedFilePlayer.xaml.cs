@@ -33,7 +33,7 @@ namespace SubdivisionMetronome
             {
                 var rfm = PhoneApplicationService.Current.State["recordedFilePath"] as RecordedFileModel;
                 TbFileName.Text = rfm.FullFileName;
-                parameter = rfm.SourceFile as StorageFile;
+                parameter = rfm.SourceFile;
                 using (Stream stream = await parameter.OpenStreamForReadAsync())
                 {
                     wasapiPlayer = new WASAPIPlayer(stream);

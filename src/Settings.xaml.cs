@@ -31,11 +31,10 @@ namespace SubdivisionMetronome
 
             if (IsolatedStorageSettings.ApplicationSettings.Contains("EnableStoringMetronomeSettings"))
             {
-                var state =
+                ToggleBtn.IsChecked =
                     (bool)
                         IsolatedStorageSettings.ApplicationSettings[
                             "EnableStoringMetronomeSettings"];
-                ToggleBtn.IsChecked = state;
             }
             else
             {
@@ -46,8 +45,7 @@ namespace SubdivisionMetronome
 
             if (IsolatedStorageSettings.ApplicationSettings.Contains("DisableLockScreen"))
             {
-                var state = (bool) IsolatedStorageSettings.ApplicationSettings["DisableLockScreen"];
-                ToggleDisableLockScreen.IsChecked = state;
+                ToggleDisableLockScreen.IsChecked = (bool) IsolatedStorageSettings.ApplicationSettings["DisableLockScreen"];
             }
             else
             {
@@ -56,8 +54,7 @@ namespace SubdivisionMetronome
 
             if (IsolatedStorageSettings.ApplicationSettings.Contains("EnableWorkUnderLockScreen"))
             {
-                var state = (bool) IsolatedStorageSettings.ApplicationSettings["EnableWorkUnderLockScreen"];
-                ToggleWorkUnderLockScreen.IsChecked = state;
+                ToggleWorkUnderLockScreen.IsChecked = (bool) IsolatedStorageSettings.ApplicationSettings["EnableWorkUnderLockScreen"];
             }
             else
             {
@@ -66,8 +63,7 @@ namespace SubdivisionMetronome
 
             if (IsolatedStorageSettings.ApplicationSettings.Contains("EnableAudioRecording"))
             {
-                var state = (bool) IsolatedStorageSettings.ApplicationSettings["EnableAudioRecording"];
-                ToggleEnableRecording.IsChecked = state;
+                ToggleEnableRecording.IsChecked = (bool) IsolatedStorageSettings.ApplicationSettings["EnableAudioRecording"];
             }
             else
             {

@@ -164,7 +164,7 @@ namespace SubdivisionMetronome.Managers
                 refreshCounter++;
                 // Elapsed time comes from the tick count difference, not the nominal 50 ms, so
                 // late ticks do not make the clock drift.
-                currentTime += TimeSpan.FromMilliseconds((Environment.TickCount - lastDTTicks));
+                currentTime += TimeSpan.FromMilliseconds(Environment.TickCount - lastDTTicks);
                 lastDTTicks = Environment.TickCount;
                 // Update reports whether playback continues; once it returns false the clock stops
                 // advancing.
