@@ -555,18 +555,18 @@ namespace SubdivisionMetronome
             var appBarMenuItemRecords = new ApplicationBarMenuItem(AppResources.PagenameRecordedAudio);
             appBarMenuItemRecords.Click += AppBarRecords_Click;
 
-            var appBarMenuItem = new ApplicationBarMenuItem(AppResources.AppBarAbout);
-            appBarMenuItem.Click += appBarMenuItem_Click;
+            var appBarAbout = new ApplicationBarMenuItem(AppResources.AppBarAbout);
+            appBarAbout.Click += appBarAbout_Click;
 
             var appBarSettings = new ApplicationBarMenuItem(AppResources.PagenameSettings);
             appBarSettings.Click += appBarSettings_Click;
 
             ApplicationBar.MenuItems.Add(appBarMenuItemRecords);
             ApplicationBar.MenuItems.Add(appBarSettings);
-            ApplicationBar.MenuItems.Add(appBarMenuItem);
+            ApplicationBar.MenuItems.Add(appBarAbout);
         }
 
-        private void appBarMenuItem_Click(object sender, EventArgs e)
+        private void appBarAbout_Click(object sender, EventArgs e)
         {
             NavigationService.Navigate(new Uri("/About.xaml", UriKind.Relative));
         }
